@@ -1,0 +1,10 @@
+using System;
+
+namespace Spacetris.UI
+{
+    [Serializable]
+    public struct SoundVolume
+    {
+        public int Value;
+    }
+}
