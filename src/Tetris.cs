@@ -420,6 +420,7 @@ namespace Spacetris
             StopAllTimers();
 
             Freeze(_currentFigure.Position + Vector2Int.up, _currentFigure.Rotation);
+            CheckRows();
 
             AdvanceFigure();
             collision = CheckCollision(
@@ -431,10 +432,6 @@ namespace Spacetris
             {
                 Freeze(_currentFigure.Position + Vector2Int.up, _currentFigure.Rotation);
                 GameOver();
-            }
-            else
-            {
-                CheckRows();
             }
         }
 
