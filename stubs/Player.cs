@@ -131,10 +131,10 @@ namespace UnityEngine
                 Navigate(argument);
                 return;
             }
-            var value = argument == null ? 1f : float.Parse(argument, CultureInfo.InvariantCulture);
             var action = map?.Find(actionName);
             if (action == null)
                 return;
+            var value = argument == null ? 1f : float.Parse(argument, CultureInfo.InvariantCulture);
             if (map.name == "UI" && action.name == "Submit" && value != 0 && Focused() is Button button)
                 button.Click();
             action.Fire(value);

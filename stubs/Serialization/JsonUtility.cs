@@ -16,8 +16,6 @@ namespace UnityEngine
         static readonly JsonSerializerOptions _compact = MemberJson.Create(_isSerialized, false);
         static readonly JsonSerializerOptions _pretty = MemberJson.Create(_isSerialized, true);
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         // Unity returns an empty string for null rather than "null".
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? _pretty : _compact);

@@ -13,7 +13,6 @@ namespace Unity.Properties
 
         // null is allowed and means the empty path.
         public PropertyPath(string path) => _path = path;
-        public bool IsEmpty => string.IsNullOrEmpty(_path);
         public override string ToString() => _path ?? "";
     }
 

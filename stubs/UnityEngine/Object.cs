@@ -61,8 +61,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             var source = original as GameObject ?? ((Component)(object)original).gameObject;

@@ -27,8 +27,6 @@ namespace UnityEngine
             set => localPosition = _parent is null ? value : value - _parent.position;
         }
 
-        public int childCount => children.Count;
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             var world = position;
