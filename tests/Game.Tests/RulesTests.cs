@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using Spacetris;
 using Spacetris.UI;
 using UnityEngine;
@@ -64,27 +62,31 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("SPACETRIS", 4, false, 1)]
-        [InlineData(null, 4, false, 0)]
-        [InlineData("SPACETRIX", 4, false, 0)]
-        [InlineData("SPACETRIS", 3, false, 0)]
-        [InlineData("SPACETRIS", 4, true, 0)]
-        public void DamagedHighscoreFileGivesEmptyTable(string signature, int version, bool truncate, int count)
+        [InlineData("intact")]
+        [InlineData("missing")]
+        [InlineData("signature")]
+        [InlineData("version")]
+        [InlineData("truncated")]
+        public void DamagedHighscoreFileGivesEmptyTable(string damage)
         {
-            File.Delete(HighscoreManager.DefaultPath);
-            if (signature != null)
+            var m = new HighscoreManager();
+            m.Add(Item("Ann", 10));
+            m.SaveHighscores();
+            var b = File.ReadAllBytes(HighscoreManager.DefaultPath);
+            // The UInt16 version stands just before the GZip stream's magic bytes.
+            var version = Enumerable.Range(0, b.Length - 1).First(i => b[i] == 0x1f && b[i + 1] == 0x8b) - 2;
+            switch (damage)
             {
-                var s = new MemoryStream();
-                s.Write(Encoding.ASCII.GetBytes(signature));
-                s.Write(BitConverter.GetBytes((ushort)version));
-                using (var w = new BinaryWriter(new GZipStream(s, CompressionLevel.Optimal, true)))
-                {
-                    w.Write("{\"Highscores\":[{\"Name\":\"Ann\",\"Score\":10}]}");
-                }
-                var b = s.ToArray();
-                File.WriteAllBytes(HighscoreManager.DefaultPath, truncate ? b[..(b.Length / 2)] : b);
+                case "signature": b[0] ^= 1; break;
+                case "version": b[version]++; break;
+                case "truncated": b = b[..(b.Length / 2)]; break;
             }
-            Assert.Equal(count, Table(HighscoreManager.LoadHighscores()).Count);
+            File.WriteAllBytes(HighscoreManager.DefaultPath, b);
+            if (damage == "missing")
+            {
+                File.Delete(HighscoreManager.DefaultPath);
+            }
+            Assert.Equal(damage == "intact" ? 1 : 0, Table(HighscoreManager.LoadHighscores()).Count);
         }
 
         [Fact]
