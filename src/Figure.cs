@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Spacetris
@@ -66,7 +67,7 @@ namespace Spacetris
         private void RebuildCells()
         {
             var grid = CurrentShape.shape;
-            var cells = new System.Collections.Generic.List<Transform>();
+            var cells = new List<Transform>();
             foreach (Transform child in transform)
                 cells.Add(child);
             var used = 0;

@@ -68,7 +68,7 @@ namespace UnityEngine
             Coroutine.ResumeFixedUpdate();
             foreach (var behaviour in Scene.LiveBehaviours().Where(b => b.started))
             {
-                if (!behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
+                if (!behaviour.destroyed && behaviour.enabled && behaviour.gameObject.Live)
                     Messages.Send(behaviour, "Update");
             }
             Coroutine.ResumeAfterUpdate();
@@ -218,7 +218,7 @@ namespace UnityEngine
         private static void DrawWorld(StringBuilder text)
         {
             var cells = Scene.objects
-                .Where(go => !go.destroyed && go.activeInHierarchy && !go.IsAsset)
+                .Where(go => go.Live)
                 .SelectMany(go => go.components.OfType<SpriteRenderer>())
                 .Where(r => r.sprite != null)
                 .Select(r => (position: r.transform.position, letter: (r.sprite.name + "?")[0]))

@@ -35,6 +35,11 @@ namespace UnityEngine
         internal bool IsAsset => hideFlags.HasFlag(HideFlags.DontSave) ||
                                  (!(transform.parent is null) && transform.parent.gameObject.IsAsset);
 
+        /// <summary>
+        /// In the scene and active: its behaviours get messages.
+        /// </summary>
+        internal bool Live => !destroyed && activeInHierarchy && !IsAsset;
+
         private void Attach(Component component)
         {
             component.gameObject = this;
@@ -45,7 +50,7 @@ namespace UnityEngine
         {
             var component = (T)Activator.CreateInstance(typeof(T), true);
             Attach(component);
-            if (component is MonoBehaviour behaviour && activeInHierarchy && !IsAsset)
+            if (component is MonoBehaviour behaviour && Live)
                 behaviour.Activate();
             return component;
         }
@@ -79,7 +84,7 @@ namespace UnityEngine
             if (wasActive && !value && !IsAsset)
                 SendDeactivation();
             _activeSelf = value;
-            if (!wasActive && activeInHierarchy && !IsAsset)
+            if (!wasActive && Live)
                 SendActivation();
         }
 

@@ -119,7 +119,7 @@ namespace UnityEngine
 
         internal static IEnumerable<MonoBehaviour> LiveBehaviours() =>
             objects.ToArray()
-                .Where(go => !go.destroyed && go.activeInHierarchy && !go.IsAsset)
+                .Where(go => go.Live)
                 .SelectMany(go => go.components.OfType<MonoBehaviour>().ToArray())
                 .Where(b => !b.destroyed && b.enabled);
 
@@ -133,7 +133,7 @@ namespace UnityEngine
                     continue;
                 if (obj is GameObject go)
                 {
-                    if (go.activeInHierarchy)
+                    if (go.Live)
                         go.SendDeactivation();
                     foreach (var g in go.Subtree().ToArray())
                     {
@@ -155,7 +155,7 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb)
             {
-                if (disable && mb.enabled && mb.gameObject.activeInHierarchy && !mb.gameObject.IsAsset)
+                if (disable && mb.enabled && mb.gameObject.Live)
                     Messages.Send(mb, "OnDisable");
                 mb.StopAllCoroutines();
                 if (mb.awoken)
