@@ -135,9 +135,10 @@ namespace UnityEngine
             if (action == null)
                 return;
             var value = argument == null ? 1f : float.Parse(argument, CultureInfo.InvariantCulture);
+            // As in Unity's frame: the action callbacks run first, then the focused button gets the submit.
+            action.Fire(value);
             if (map.name == "UI" && action.name == "Submit" && value != 0 && Focused() is Button button)
                 button.Click();
-            action.Fire(value);
         }
 
         private static void Navigate(string direction)
@@ -200,7 +201,8 @@ namespace UnityEngine
                 TextField field => field.value + (field == focused && field.textSelection.cursorColor.a > 0 ? "_" : ""),
                 _ => null
             };
-            if (!string.IsNullOrEmpty(own))
+            // A focused field marks its line even while it is empty and its caret hidden.
+            if (!string.IsNullOrEmpty(own) || (own != null && element == focused))
                 lines.Add((own, false));
             foreach (var child in element.Children())
                 lines.AddRange(Lines(child, focused));

@@ -222,6 +222,8 @@ namespace Game.Tests
             Assert.Contains("  Score " + (scoring ? 164 : 0), lines);
             if (scoring)
             {
+                // Name entry is marked while the field is empty, in both halves of the caret's blink.
+                Assert.All(Enumerable.Range(0, 60), _ => { Player.Frame(); Assert.Contains(Lines(), l => l.StartsWith("> Name")); });
                 Do("type Ann");
                 Assert.Contains(Lines(), l => l.StartsWith("> Name Ann"));
                 // The focused name field's caret blinks: shown in some frames, hidden in others.
@@ -281,7 +283,18 @@ namespace Game.Tests
             Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
             Load();
             var audio = All<AudioManager>()[0];
-            Do("click SettingsButton", "Navigate right", "Navigate down", "Submit", "Navigate down", "Navigate right",
+            GameSettings Saved()
+            {
+                using var deserializer = new SimpleDeserializer(TestSetup.DataFile("settings.json"));
+                return deserializer.Load<GameSettings>();
+            }
+            // Entered as a user does, and left at once: nothing changes.
+            Do("Navigate down", "Navigate down", "Navigate down", "Navigate down", "Submit");
+            Assert.Contains("> Resolution 1920x1080 60Hz", Lines());
+            Do("Cancel");
+            Assert.StartsWith("1920 x 1080 ", Lines()[0]);
+            Assert.Equal(1920, Saved().DisplayMode.Width);
+            Do("Submit", "Navigate right", "Navigate down", "Submit", "Navigate down", "Navigate right",
                 "Navigate down", "Navigate left", "Navigate down", "Navigate down", "Navigate up", "Navigate left",
                 "Navigate down", "Navigate left", "Navigate left");
             Assert.Equal(new[] { "1920 x 1080 @ 60Hz FullScreenWindow vSync 1 fps 122 cursor None visible", "  Settings",
@@ -291,11 +304,6 @@ namespace Game.Tests
             Do("click QuitSettingsButton");
             Assert.Equal("2560 x 1440 @ 60Hz Windowed vSync 1 fps 122 cursor None visible", Lines()[0]);
             Assert.Contains("> [Settings]", Lines());
-            GameSettings Saved()
-            {
-                using var deserializer = new SimpleDeserializer(TestSetup.DataFile("settings.json"));
-                return deserializer.Load<GameSettings>();
-            }
             var s = Saved();
             Assert.Equal((2560, true, 122, false, 2, 1),
                 (s.DisplayMode.Width, s.VSync, s.FrameRateLimit, s.Fullscreen, s.MusicVolume, s.SfxVolume));
