@@ -56,20 +56,20 @@ namespace Spacetris
         public void SetSprite(SpriteData data)
         {
             spriteData = data;
-            foreach (Transform cell in transform)
-                cell.GetComponent<SpriteRenderer>().sprite = data.sprite;
         }
 
         /// <summary>
-        /// Reuses the children as cells, adding or destroying the difference. The cell in column i
-        /// and row r (from the top) sits at local (i, rows - 1 - r).
+        /// Reuses the children as cells, adding those missing; every rotation has as many cells.
+        /// The cell in column i and row r (from the top) sits at local (i, rows - 1 - r).
         /// </summary>
         private void RebuildCells()
         {
             var grid = CurrentShape.shape;
             var cells = new List<Transform>();
             foreach (Transform child in transform)
+            {
                 cells.Add(child);
+            }
             var used = 0;
             for (var r = 0; r < grid.GridSize.y; r++)
             {
@@ -87,8 +87,6 @@ namespace Spacetris
                     cells[used++].localPosition = new Vector3(i, grid.GridSize.y - 1 - r, 0);
                 }
             }
-            for (; used < cells.Count; used++)
-                Destroy(cells[used].gameObject);
         }
     }
 }

@@ -30,13 +30,17 @@ namespace Spacetris
             var tetrisObject = new GameObject("Tetris");
             var ui = new GameObject("UI");
             foreach (var root in new[] { systems, starfield, tetrisObject, ui })
+            {
                 root.SetActive(false);
+            }
 
             var audio = systems.AddComponent<AudioManager>();
             audio.music = systems.AddComponent<AudioSource>();
             audio.sfx = systems.AddComponent<AudioSource>();
             foreach (var clip in typeof(AudioManager).GetFields().Where(f => f.FieldType == typeof(AudioClip)))
+            {
                 clip.SetValue(audio, new AudioClip { name = clip.Name });
+            }
             systems.AddComponent<SystemSetup>();
             var input = systems.AddComponent<PlayerInput>();
             input.actions = ScriptableObject.CreateInstance<InputActionAsset>();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's JsonUtility: fields-only JSON (public or [SerializeField], not [NonSerialized]) over System.Text.Json.
+// Stand-in for Unity's JsonUtility: fields-only JSON (public, not [NonSerialized]) over System.Text.Json.
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -11,8 +11,7 @@ namespace UnityEngine
     public static class JsonUtility
     {
         static readonly Func<MemberInfo, bool> _isSerialized = m => m is FieldInfo f
-            && (f.IsPublic || f.IsDefined(typeof(SerializeFieldAttribute)))
-            && !f.IsDefined(typeof(NonSerializedAttribute));
+            && f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute));
         static readonly JsonSerializerOptions _compact = MemberJson.Create(_isSerialized, false);
         static readonly JsonSerializerOptions _pretty = MemberJson.Create(_isSerialized, true);
 

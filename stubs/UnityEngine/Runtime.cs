@@ -76,11 +76,6 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeFieldAttribute : Attribute
-    {
-    }
-
     public enum RuntimeInitializeLoadType
     {
         AfterSceneLoad = 0,

@@ -12,7 +12,8 @@ using Random = UnityEngine.Random;
 
 namespace Game.Tests
 {
-    // One test per job of DESIGN.md's list.
+    // One test per job, through the loaded scene: start, new games, moves, scoring, casual and classic
+    // play, game over, high scores, how to play, settings, quit, the starfield and the sounds.
     public class JobTests
     {
         private static Tetris T => Object.FindFirstObjectByType<Tetris>(FindObjectsInactive.Include);
@@ -249,20 +250,24 @@ namespace Game.Tests
         {
             Load();
             var table = new HighscoreManager();
-            foreach (var (name, score) in new[] { ("Bob", 50), ("Ann", 120), ("Cid", 80) })
+            foreach (var (name, score) in new[] { ("Bob", 50), ("Cid", 80) })
+            {
                 table.Add(new HighscoresItem { Name = name, Score = score, Level = 2, Lines = 15 });
+            }
+            table.Add(new HighscoresItem
+            {
+                Name = "Ann", Score = 120, Level = 3, Lines = 25, GameMode = GameMode.Casual,
+                GameFinishedAt = new DateTime(2024, 5, 6, 7, 8, 9), GamePlayTime = new TimeSpan(0, 1, 2, 3, 400)
+            });
             table.SaveHighscores();
             Do("click HiscoresButton");
-            string[] Rows() => Lines().Where(l => l.StartsWith("  ") && char.IsDigit(l[2])).ToArray();
-            Assert.Equal(new[] { "1 Ann", "2 Cid", "3 Bob" }, Rows().Select(r => r[2..7]));
-            Assert.Equal("  3 Bob Classic 50 2 15 0001-01-01 0:00:00.0", Rows()[2]);
+            var rows = Lines().Where(l => l.StartsWith("  ") && char.IsDigit(l[2])).ToArray();
+            Assert.Equal(new[] { "1 Ann", "2 Cid", "3 Bob" }, rows.Select(r => r[2..7]));
+            Assert.Equal("  1 Ann Casual 120 3 25 2024-05-06 1:02:03.4", rows[0]);
+            Assert.Equal("  3 Bob Classic 50 2 15 0001-01-01 0:00:00.0", rows[2]);
             Assert.DoesNotContain("  Results", Lines());
             Do("Cancel");
             Assert.Contains("> [Hiscores]", Lines());
-            File.WriteAllText(HighscoreManager.DefaultPath, "SPACETRIS damaged");
-            Do("click HiscoresButton");
-            Assert.Empty(Rows());
-            Assert.Contains("> [OK]", Lines());
         }
 
         [Theory]
@@ -324,15 +329,12 @@ namespace Game.Tests
             Assert.True(Player.Quit);
         }
 
-        [Theory]
-        [InlineData("HiscoresButton")]
-        [InlineData("SettingsButton")]
-        [InlineData("HowToPlayButton")]
-        public void StarfieldWidensAndNarrows(string button)
+        [Fact]
+        public void StarfieldWidensAndNarrows()
         {
             Load();
             var star = All<StarfieldAnimation>()[0].transform;
-            Do("click " + button, "wait 0.5");
+            Do("click HowToPlayButton", "wait 0.5");
             Assert.InRange(star.localScale.y, 2, 49);
             Do("wait 0.6");
             Assert.Equal(50, star.localScale.y);

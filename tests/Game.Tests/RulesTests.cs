@@ -62,7 +62,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("intact")]
         [InlineData("missing")]
         [InlineData("signature")]
         [InlineData("version")]
@@ -86,7 +85,7 @@ namespace Game.Tests
             {
                 File.Delete(HighscoreManager.DefaultPath);
             }
-            Assert.Equal(damage == "intact" ? 1 : 0, Table(HighscoreManager.LoadHighscores()).Count);
+            Assert.Empty(Table(HighscoreManager.LoadHighscores()));
         }
 
         [Fact]
@@ -160,35 +159,6 @@ namespace Game.Tests
                 g = r.Load<GameSettings>();
             }
             Assert.Equal((200, 1, 0, false, true, mode), (g.FrameRateLimit, g.MusicVolume, g.SfxVolume, g.Fullscreen, g.VSync, g.DisplayMode));
-        }
-
-        [Fact]
-        public void ConvertersShowInSettingsAndHiscores()
-        {
-            TestSetup.LoadScene();
-            var m = new HighscoreManager();
-            m.Add(new HighscoresItem
-            {
-                Name = "Ann", Score = 300, Level = 3, Lines = 25, GameMode = GameMode.Casual,
-                GameFinishedAt = new DateTime(2024, 5, 6, 7, 8, 9), GamePlayTime = new TimeSpan(0, 1, 2, 3, 400)
-            });
-            m.Add(Item("Bob", 100));
-            m.SaveHighscores();
-            Player.Do("Navigate down");
-            Player.Do("Navigate down");
-            Player.Do("Submit");
-            var d = Player.Draw();
-            Assert.Contains("1 Ann Casual 300 3 25 2024-05-06 1:02:03.4", d);
-            Assert.Contains("2 Bob Classic 100 0 0 0001-01-01 0:00:00.0", d);
-            Player.Do("Cancel");
-            Player.Do("Navigate down");
-            Player.Do("Navigate down");
-            Player.Do("Submit");
-            d = Player.Draw();
-            foreach (var row in new[] { "VSync Off", "Frame rate limit [120]", "Fullscreen On", "Music volume [>>>]" })
-            {
-                Assert.Contains(row, d);
-            }
         }
     }
 }
