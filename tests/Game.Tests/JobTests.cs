@@ -7,6 +7,7 @@ using Sprites;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static Game.Tests.TestSetup;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -38,13 +39,6 @@ namespace Game.Tests
         // Frozen cells, not flying off.
         private static Transform[] Frozen() => T.cellsHolder.Cast<Transform>()
             .Where(c => c.GetComponent<CellClearAnimation>() is { enabled: false }).ToArray();
-
-        private static FigurePreset Preset(params string[] rows)
-        {
-            var preset = ScriptableObject.CreateInstance<FigurePreset>();
-            preset.shapes = new[] { new FigureShape { shape = new ShapeGrid { rows = rows } } };
-            return preset;
-        }
 
         private static Tetris Load(params FigurePreset[] figures)
         {

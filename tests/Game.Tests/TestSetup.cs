@@ -23,6 +23,16 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
         }
 
+        /// <summary>
+        /// A figure of one shape, given as rows of '#' and '.', top row first.
+        /// </summary>
+        internal static FigurePreset Preset(params string[] rows)
+        {
+            var preset = ScriptableObject.CreateInstance<FigurePreset>();
+            preset.shapes = new[] { new FigureShape { shape = new ShapeGrid { rows = rows } } };
+            return preset;
+        }
+
         internal static string DataFile(string name) => Path.Combine(Application.persistentDataPath, name);
 
         /// <summary>

@@ -3,19 +3,13 @@ using System.Linq;
 using Spacetris;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestSetup;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
     public class TetrisRulesTests
     {
-        private static FigurePreset Preset(params string[] rows)
-        {
-            var p = ScriptableObject.CreateInstance<FigurePreset>();
-            p.shapes = new[] { new FigureShape { shape = new ShapeGrid { rows = rows } } };
-            return p;
-        }
-
         private static Tetris Load()
         {
             TestSetup.LoadScene();
