@@ -674,7 +674,8 @@ namespace Spacetris
 
         public void Move(InputAction.CallbackContext context)
         {
-            if (!CanPerformUserAction)
+            // A release still counts while paused, or the piece slides on after the pause.
+            if (!CanPerformUserAction && !context.canceled)
                 return;
             
             _moveDirection = (int)context.ReadValue<float>();

@@ -47,6 +47,11 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; internal set; }
 
+        /// <summary>
+        /// Pressed and not yet released.
+        /// </summary>
+        internal bool held;
+
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
@@ -56,6 +61,7 @@ namespace UnityEngine.InputSystem
         /// </summary>
         internal void Fire(float value)
         {
+            held = value != 0;
             if (value != 0)
             {
                 started?.Invoke(new CallbackContext { started = true, _value = value });
@@ -85,8 +91,15 @@ namespace UnityEngine.InputSystem
 
         public InputActionMap currentActionMap { get; private set; }
 
+        /// <summary>
+        /// Disabling the map it leaves cancels the actions still held there, as in Unity.
+        /// </summary>
         public void SwitchCurrentActionMap(string mapNameOrId)
         {
+            foreach (var action in currentActionMap?.actions.Where(a => a.held).ToArray() ?? new InputAction[0])
+            {
+                action.Fire(0);
+            }
             currentActionMap = actions.maps.First(m => m.name == mapNameOrId);
         }
     }
