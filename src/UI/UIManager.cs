@@ -63,6 +63,20 @@ namespace Spacetris.UI
             GameEvents.OnGameOver += ShowResults;
         }
 
+        // The events are static and outlive this manager: drop its handlers when it goes.
+        private void OnDisable()
+        {
+            UIEvents.NewCasualGame -= NewCasualGame;
+            UIEvents.NewClassicGame -= NewClassicGame;
+            UIEvents.ShowHowToPlay -= ShowToHowToPlay;
+            UIEvents.ShowSettings -= ShowSettings;
+            UIEvents.ShowHiscores -= ShowHiscores;
+            UIEvents.HideHowToPlay -= HideHowToPlay;
+            UIEvents.HideSettings -= HideSettings;
+            UIEvents.HideHiscores -= HideHiscores;
+            GameEvents.OnGameOver -= ShowResults;
+        }
+
         public void Cancel(InputAction.CallbackContext context)
         {
             if (!context.performed)
