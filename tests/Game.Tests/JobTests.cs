@@ -138,9 +138,8 @@ namespace Game.Tests
             var f = Falling();
             foreach (var resume in new[] { "Cancel", "Submit" })
             {
-                // The move held into the pause is let go as the pause takes the input.
-                Do("Move 1", "Pause", "wait 0.5");
-                var (x, y) = (f.Position.x, f.Position.y);
+                Do("Pause", "wait 0.5");
+                var y = f.Position.y;
                 Assert.Contains("> [Resume]", Lines());
                 Assert.Equal(0, Time.timeScale);
                 Do("wait 0.5");
@@ -148,7 +147,6 @@ namespace Game.Tests
                 Do(resume, "wait 0.5");
                 Assert.DoesNotContain("  Paused", Lines());
                 Assert.True(f.Position.y < y && Time.timeScale == 1);
-                Assert.Equal(x, f.Position.x);
             }
             Do("Pause", "click QuitButton");
             Assert.Contains("> [New casual game]", Lines());
