@@ -54,7 +54,7 @@ namespace Spacetris.UI
 
             UIEvents.NewCasualGame += NewCasualGame;
             UIEvents.NewClassicGame += NewClassicGame;
-            UIEvents.ShowHowToPlay += ShowToHowToPlay;
+            UIEvents.ShowHowToPlay += ShowHowToPlay;
             UIEvents.ShowSettings += ShowSettings;
             UIEvents.ShowHiscores += ShowHiscores;
             UIEvents.HideHowToPlay += HideHowToPlay;
@@ -68,7 +68,7 @@ namespace Spacetris.UI
         {
             UIEvents.NewCasualGame -= NewCasualGame;
             UIEvents.NewClassicGame -= NewClassicGame;
-            UIEvents.ShowHowToPlay -= ShowToHowToPlay;
+            UIEvents.ShowHowToPlay -= ShowHowToPlay;
             UIEvents.ShowSettings -= ShowSettings;
             UIEvents.ShowHiscores -= ShowHiscores;
             UIEvents.HideHowToPlay -= HideHowToPlay;
@@ -214,7 +214,7 @@ namespace Spacetris.UI
             Show(_settingsScreen);
         }
 
-        private void ShowToHowToPlay()
+        private void ShowHowToPlay()
         {
             AudioManager.PlayMenuClick();
             _starfieldAnimation.TransitToWide();
