@@ -410,7 +410,7 @@ namespace Spacetris
         {
             _currentFigure.Position += Vector2Int.down;
             var collision = CheckCollision(
-                new Vector2Int(_currentFigure.Position.x, _currentFigure.Position.y),
+                _currentFigure.Position,
                 _currentFigure.Rotation
             );
 
@@ -424,7 +424,7 @@ namespace Spacetris
 
             AdvanceFigure();
             collision = CheckCollision(
-                new Vector2Int(_currentFigure.Position.x, _currentFigure.Position.y), 
+                _currentFigure.Position,
                 _currentFigure.Rotation
             );
             
@@ -621,12 +621,10 @@ namespace Spacetris
             switch (DropMode)
             {
                 case DropMode.Soft:
-                    var softDropBonus = rowsCount * Level * softDropScoreMultiplier;
-                    Score += softDropBonus;
+                    Score += rowsCount * Level * softDropScoreMultiplier;
                     break;
                 case DropMode.Hard:
-                    var hardDropBonus = rowsCount * Level * hardDropScoreMultiplier;
-                    Score += hardDropBonus;
+                    Score += rowsCount * Level * hardDropScoreMultiplier;
                     break;
             }
 
