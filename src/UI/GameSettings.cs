@@ -28,18 +28,17 @@ namespace Spacetris.UI
         public const int MaxFrameRate = 240;     // Maximum allowed frame rate
 
         [CreateProperty] public int FrameRateLimit = DefaultFrameRate; // Stored frame rate limit
-        [CreateProperty] public int MusicVolume = 3;   // Music volume (0-3)
-        [CreateProperty] public int SfxVolume = 3;     // Sound effects volume (0-3)
+        [CreateProperty] public int MusicVolume = MaxVolume;   // Music volume (0-3)
+        [CreateProperty] public int SfxVolume = MaxVolume;     // Sound effects volume (0-3)
         [CreateProperty] public bool Fullscreen = true;    // Fullscreen toggle
         [CreateProperty] public DisplayMode DisplayMode;
         [CreateProperty] public bool VSync;
 
         /// <summary>
-        /// These map level 0..3 to 0..1 for AudioManager, so level 2 gives 0.667. The divisor is a
-        /// literal 3 and must match MaxVolume.
+        /// These map level 0..MaxVolume to 0..1 for AudioManager, so level 2 gives 0.667.
         /// </summary>
-        [DontSerialize] public float MusicVolumeFloat => MusicVolume / 3.0f;
-        [DontSerialize] public float SfxVolumeFloat => SfxVolume / 3.0f;
+        [DontSerialize] public float MusicVolumeFloat => MusicVolume / (float)MaxVolume;
+        [DontSerialize] public float SfxVolumeFloat => SfxVolume / (float)MaxVolume;
         /// <summary>
         /// This is not serialized; Validate recomputes it from DisplayMode.
         /// </summary>
