@@ -60,13 +60,13 @@ namespace Spacetris.UI
             ConverterGroups.RegisterConverterGroup( bindingMappingConverterGroup );
 
             // A frame rate of 120 is shown as "[120]".
-            var listViewRateLimitGroup = new ConverterGroup( "IntSettingsConverterGroup" );
+            var intSettingsConverterGroup = new ConverterGroup( "IntSettingsConverterGroup" );
 
             // Convert int -> bracketed String
-            listViewRateLimitGroup.AddConverter(
+            intSettingsConverterGroup.AddConverter(
                 ( ref int v ) => $"[{v}]"
             );
-            ConverterGroups.RegisterConverterGroup( listViewRateLimitGroup );
+            ConverterGroups.RegisterConverterGroup( intSettingsConverterGroup );
         }
     }
 }
