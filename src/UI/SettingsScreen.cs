@@ -10,12 +10,12 @@ namespace Spacetris.UI
     {
         public static readonly string SettingsFilePath = System.IO.Path.Combine(Application.persistentDataPath, "settings.json");
 
-        [ElementName("FrameRateLimitElement")] private VisualElement FramerateLimitElement { get; set; }
+        [ElementName("FrameRateLimitElement")] private VisualElement FrameRateLimitElement { get; set; }
         [ElementName] private VisualElement FullscreenElement { get; set; }
         [ElementName] private VisualElement MusicVolumeElement { get; set; }
         [ElementName] private VisualElement ResolutionElement { get; set; }
         [ElementName] private VisualElement SfxVolumeElement { get; set; }
-        [ElementName("VSyncElement")] private VisualElement VsyncElement { get; set; }
+        [ElementName("VSyncElement")] private VisualElement VSyncElement { get; set; }
         [ElementName("QuitSettingsButton")] public Button DefaultButton { get; private set; }
 
         public GameSettings GameSettings { get; }
@@ -95,11 +95,11 @@ namespace Spacetris.UI
             {
                 GameSettings.NextResolution();
             }
-            else if (VsyncElement.IsFocused())
+            else if (VSyncElement.IsFocused())
             {
                 GameSettings.ToggleVSync();
             }
-            else if (FramerateLimitElement.IsFocused())
+            else if (FrameRateLimitElement.IsFocused())
             {
                 GameSettings.IncreaseFrameRateLimit();
             }
@@ -125,11 +125,11 @@ namespace Spacetris.UI
             {
                 GameSettings.PrevResolution();
             }
-            else if (VsyncElement.IsFocused())
+            else if (VSyncElement.IsFocused())
             {
                 GameSettings.ToggleVSync();
             }
-            else if (FramerateLimitElement.IsFocused())
+            else if (FrameRateLimitElement.IsFocused())
             {
                 GameSettings.DecreaseFrameRateLimit();
             }
